@@ -46,6 +46,7 @@ namespace ReadData
                     var n = 0;
                     string serverName = string.Empty, databaseName = string.Empty, bcpVersion = string.Empty;
                     var logVerbose = false;
+                    log.ShowOutput = args.Any(a => a.ToLower() == "showoutput");
 
                     // All arguments are scanned, including the first two, so the options may come
                     // in any order. Matching uses the lowercased text, but values are taken from
@@ -76,9 +77,6 @@ namespace ReadData
                         // Any log value other than "verbose" leaves logVerbose false.
                         if (arg.StartsWith("log=") && arg.Contains(equalsSign))
                             logVerbose = a.Split(equalsSign[0])[1].ToLower() == "verbose";
-
-                        if (arg == "showoutput")
-                            log.ShowOutput = true;
                     }
 
                     log.WriteToConsole("\r\n\r\n\t*** ReadData.exe ***\r\n", true);

@@ -211,9 +211,9 @@ namespace ReadData {
                     switch (v[i][0]) {
                     case '>':
                         // A second argument replaces the tag's alias as the column name, while the
-                        // tag's alias is still passed as CounterVariable. With isAlias set the
-                        // command becomes '@', and its Line is the tag without its last character,
-                        // so 'AB@x' yields Line 'A'.
+                        // tag's alias is still passed as VariableName. With isAlias set the
+                        // command becomes '@', and its Xml is the tag without its last character,
+                        // so 'AB@x' yields Xml 'A'.
                         var alias0 = alias;
 
                         if (bits.Length > 1) { alias0 = bits[1]; }
@@ -249,8 +249,7 @@ namespace ReadData {
                                            bits[0],
                                            null));
                         break;
-                    // '=' carries only a table name, which the constructor also stores as
-                    // VariableName.
+                    // '=' carries only a table name.
                     case '=':
                         result.Add(new Cmd(v[0],
                                            '=',
@@ -260,7 +259,7 @@ namespace ReadData {
                                            null));
                         break;
                     // Arguments come counter first, then table: '?cnt,tab' makes a command for
-                    // table 'tab' whose counter, counter variable and column alias are all 'cnt'.
+                    // table 'tab' whose counter, variable and column alias are all 'cnt'.
                     case '?':
                         result.Add(new Cmd(v[0],
                                            '?',
@@ -365,15 +364,15 @@ namespace ReadData {
                                 if (sp[k].Length > s[k]) s[k] = sp[k].Length;
 
                                 // maxVal follows every integer-parsable value, even in columns
-                                // that end up typed otherwise; it matters only when choosing int
-                                // or bigint.
+                                // that end up typed otherwise; it matters only when choosing
+                                // smallint, int or bigint.
                                 if (Extensions.IsInt(sp[k])) {
                                     maxVal[k] = Extensions.GetMaxValue(sp[k], maxVal[k]);
                                 }
 
                                 // The first non-empty value picks the candidate type, tried in
-                                // this order: datetime, integer, float, nvarchar when over 8000
-                                // UTF-8 bytes, else varchar.
+                                // this order: datetime, integer, float, nvarchar when a character
+                                // is outside ASCII, else varchar.
                                 if (!isStr[k] && !isOth[k] && !isInt[k] && !isFlt[k] && !isTime[k]) {
                                     if (Extensions.IsDateTime(sp[k])) isTime[k] = true;
                                     else if (Extensions.IsInt(sp[k])) {
@@ -418,7 +417,7 @@ namespace ReadData {
                     if (showOutput) Console.CursorLeft = linescounterPos;
                     log.WriteToConsole($"{lineNo,15:##,###,###} lines read", true);
 
-                    // Type choice follows a fixed precedence: int or bigint, then float, datetime,
+                    // Type choice follows a fixed precedence: smallint, int or bigint, then float, datetime,
                     // char(n) when all values had one length, nvarchar (max above 4000 characters)
                     // and varchar (max above 8000). Columns with any empty value are nullable. An
                     // integer column whose maximum is 3000000000 becomes bigint, since that
