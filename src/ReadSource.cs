@@ -452,7 +452,7 @@ namespace ReadData
             // Bij Scopus wordt het citation data uit de citedby.xml file op het einde van
             // de .xml file gevoegd. Voor Scopus moet deze dus apart ingelezen worden en
             // toegevoegd worden aan de rest.
-            var fileName2 = $@"{infoXml.DirectoryName}\citedby.xml";
+            var fileName2 = $@"{infoXml.DirectoryName}/citedby.xml";
 
             if (!File.Exists(fileName2))
                 throw new Exception($"{fileName2} not found.");

@@ -66,6 +66,27 @@ namespace ReadData.Tests
         }
 
         [Fact]
+        public void ScopusAppendsEachFoldersCitedby()
+        {
+            const string rules = "/doc/title >art\n/cited/count >art\n/doc =art\n";
+            var run = new Run().Write("rules.prg", rules)
+                               .Write("s/a/a1.xml", "<doc>\n<title>First</title>\n</doc>\n").Write("s/a/citedby.xml", "<cited>\n<count>5</count>\n</cited>\n")
+                               .Write("s/b/b2.xml", "<doc><title>Second</title></doc>").Write("s/b/citedby.xml", "<cited><count>7</count></cited>");
+            run.Start("rules.prg", "s", "-scopus");
+            var rows = run.Lines("art.xxx");
+            Assert.Equal(2, rows.Length);
+            Assert.Contains("a1\tFirst\t5", rows);
+            Assert.Contains("b2\tSecond\t7", rows);
+
+            run.Start("rules.prg", "-files", "-scopus");
+            Assert.Contains("  [eid] char(2) not null,", run.Read("createtables.sql"));
+
+            var missing = new Run().Write("rules.prg", rules).Write("s/a/a1.xml", "<doc><title>First</title></doc>");
+            missing.Start("rules.prg", "s", "-scopus");
+            Assert.Contains("citedby.xml not found.", missing.Log(".error"));
+        }
+
+        [Fact]
         public void FilesWritesSqlScriptsAndBatchFile()
         {
             var run = WithRules().Write("art.xxx", "k1\t5\tabc\nk2\t7\txyz\n");
