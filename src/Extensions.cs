@@ -35,7 +35,7 @@ namespace ReadData
             if(value.Count(v => v == '.') == 0 && value.StartsWith("0"))
                 return false; //is om tekst in datafile te voorkomen
 
-            if(value.Count(v => v == ',') == 0 && value.StartsWith("0"))
+            if(value.Count(v => v == ',') == 0 && value.StartsWith("0") && !value.StartsWith("0."))
                 return false; //is om tekst in datafile te voorkomen
 
             // Only strings that pass the checks above reach this parse. It uses invariant culture,

@@ -198,7 +198,7 @@ namespace ReadData
             {
                 if (!string.IsNullOrEmpty(text) && !text.Contains("&")) 
                     return text;
-                return string.IsNullOrEmpty(text) ? "" : text.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&amp;", "&").Replace("&apos;", "'").Replace("&quot;", "\"");
+                return string.IsNullOrEmpty(text) ? "" : text.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&apos;", "'").Replace("&quot;", "\"").Replace("&amp;", "&");
             }
             catch (Exception)
             {
@@ -300,6 +300,7 @@ namespace ReadData
                 catch (Exception exp)
                 {
                     log.FileNameToParse = pathName;
+                    CloseFiles();
                     return "Error parsing " + pathName + ".\r\nMessage: " + exp.Message + ".\r\nSource: " + exp.Source + ".\r\nStacktrace: " + exp.StackTrace + ".";
                 }
             }
@@ -352,6 +353,7 @@ namespace ReadData
                         // The first file that fails ends the whole directory run. Later files are
                         // not read.
                         log.FileNameToParse = xfile.Name;
+                        CloseFiles();
                         return "Error parsing " + pathName + ".\r\nMessage: " + exp.Message + ".\r\nSource: " + exp.Source + ".\r\nStacktrace: " + exp.StackTrace + ".";
                     }
                 }
@@ -404,14 +406,18 @@ namespace ReadData
                     }
 
                     // Special case strip all XML comments and everything in between (recursive).
+                    line = Regex.Replace(line, @"<!--.*?-->", "");
                     if (line.Contains("<!--"))
                     {
                         if (line.Contains("-->"))
                             continue;
 
+                        var head = line.Substring(0, line.IndexOf("<!--"));
                         while (line != null && !line.Contains("-->"))
                             line = reader.ReadLine();
-                        continue;
+                        if (line == null)
+                            continue;
+                        line = head + line.Substring(line.IndexOf("-->") + 3);
                     }
 
                     if (string.IsNullOrEmpty(line.Trim()))
@@ -457,7 +463,7 @@ namespace ReadData
             if (!File.Exists(fileName2))
                 throw new Exception($"{fileName2} not found.");
 
-            var text = new StreamReader(fileName2).ReadToEnd();
+            var text = File.ReadAllText(fileName2);
 
             return sb.Append(text).ToString();
 

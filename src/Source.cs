@@ -19,8 +19,8 @@ namespace ReadData {
         /// VariableNames. Each validation step below reads indexes set by the steps before it.
         /// </summary>
         public static void GetCommandFile(string progName, out Cmd[] cmd, out Table[] tables, out Counter[] counter) {
-            var textReader = new StreamReader(progName);
-            var l          = GetCommands(textReader);
+            using var textReader = new StreamReader(progName);
+            var l                = GetCommands(textReader);
             cmd = new Cmd[l.Count];
 
             for (var i = 0; i < l.Count; i++) { cmd[i] = l[i]; }

@@ -8,7 +8,7 @@ namespace ReadData.Tests
     {
         private const string Rules = "# articles\n/Root/Rec =art\n/Root/Rec/@id >art\n/Root/Rec/Title >art\n";
         private const string Xml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<!DOCTYPE Root>\n<Root>\n<!-- <Rec id=\"x\"/> -->\n" +
-                                   "<Rec id=\"r1\">\n<Title>Café &amp; &lt;b&gt;</Title>\n</Rec>\n<Rec id=\"r2\"><Title>Two</Title></Rec>\n</Root>\n";
+                                   "<Rec id=\"r1\">\n<Title>Café &amp; &lt;b&gt;</Title>\n</Rec>\n<Rec id=\"r2\"><Title>Two</Title></Rec> <!-- inline -->\n</Root>\n";
         private const string HelpError = "ERROR: This program is called with the wrong parameters.";
 
         private static Run WithRules()

@@ -33,7 +33,7 @@ namespace ReadData.Tests
             var columns = new[] { "si", "i", "bi", "f", "d", "c", "v", "nv", "n", "turn" };
             var run = new Run().Write("rules.prg", string.Concat(System.Array.ConvertAll(columns, c => $"/R/{c} >t\n")) + "/R =t\n")
                                .Write("t.xxx", "k1\t5\t40000\t3000000000\t1.5\t2020-01-02\tabc\tab\tcafé\t\t12\n" +
-                                               "k2\t300\t7\t1\t2.25\t2021-12-31\txyz\tabcd\tab\tx\tword\n");
+                                               "k2\t300\t7\t1\t0.25\t2021-12-31\txyz\tabcd\tab\tx\tword\n");
             run.Start("rules.prg", "-files");
             Assert.Contains("(\n  [file] char(2) not null,\n  [si] smallint not null,\n  [i] int not null,\n  [bi] bigint not null,\n" +
                             "  [f] float not null,\n  [d] datetime not null,\n  [c] char(3) not null,\n  [v] varchar(4) not null,\n" +
