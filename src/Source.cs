@@ -313,29 +313,29 @@ namespace ReadData {
                     sw.WriteLine("create table [" + tables[i].TableName + "]");
                     sw.WriteLine("(");
 
-                    // Per-column scan state, with slot 0 for the leading column. s holds the
-                    // longest value length (starting at 1), isLeng whether all values share one
-                    // length, maxVal the largest integer seen, isVarC whether an empty value
-                    // appeared, and the other flags hold the candidate type.
-                    long[] s     = new long[tables[i].ItemCount + 1];
-                    var    isStr = new bool[tables[i].ItemCount + 1];
-                    var isInt  = new bool[tables[i].ItemCount + 1];
-                    var isFlt  = new bool[tables[i].ItemCount + 1];
-                    var isVarC = new bool[tables[i].ItemCount + 1];
-                    var isTime = new bool[tables[i].ItemCount + 1];
-                    var isOth  = new bool[tables[i].ItemCount + 1];
-                    var isLeng = new bool[tables[i].ItemCount + 1];
-                    var maxVal = new string[tables[i].ItemCount + 1];
+                    // Per-column scan state, with slot 0 for the leading column. maxLength holds
+                    // the longest value length (starting at 1), isSameLength whether all values
+                    // share one length, maxVal the largest integer seen, isNullable whether an
+                    // empty value appeared, and the other flags hold the candidate type.
+                    long[] maxLength    = new long[tables[i].ItemCount + 1];
+                    var    isStr        = new bool[tables[i].ItemCount + 1];
+                    var    isInt        = new bool[tables[i].ItemCount + 1];
+                    var    isFlt        = new bool[tables[i].ItemCount + 1];
+                    var    isNullable   = new bool[tables[i].ItemCount + 1];
+                    var    isTime       = new bool[tables[i].ItemCount + 1];
+                    var    isNVarChar   = new bool[tables[i].ItemCount + 1];
+                    var    isSameLength = new bool[tables[i].ItemCount + 1];
+                    var    maxVal       = new string[tables[i].ItemCount + 1];
 
                     for (var k = 0; k < isStr.Length; k++) {
-                        isOth[k]  = false;
-                        isStr[k]  = false;
-                        isInt[k]  = false;
-                        isFlt[k]  = false;
-                        isTime[k] = false;
-                        maxVal[k] = "0";
-                        isLeng[k] = true;
-                        s[k]      = 1;
+                        isNVarChar[k]   = false;
+                        isStr[k]        = false;
+                        isInt[k]        = false;
+                        isFlt[k]        = false;
+                        isTime[k]       = false;
+                        maxVal[k]       = "0";
+                        isSameLength[k] = true;
+                        maxLength[k]    = 1;
                     }
 
                     long lineNo   = 0;
@@ -355,13 +355,14 @@ namespace ReadData {
                         for (var k = 0; k < tables[i].ItemCount + 1; k++) {
                             // An empty field makes the column nullable and takes no part in length
                             // or type inference.
-                            if (string.IsNullOrEmpty(sp[k])) { isVarC[k] = true; } else {
-                                // isLeng turns false once a value's length differs from an earlier
-                                // length greater than 1. With lengths 3, 3, 5 it stays true
-                                // through the second value and clears at the 5, ending with s = 5.
-                                if (isLeng[k] && sp[k].Length != s[k] && s[k] > 1) { isLeng[k] = false; }
+                            if (string.IsNullOrEmpty(sp[k])) { isNullable[k] = true; } else {
+                                // isSameLength turns false once a value's length differs from an
+                                // earlier length greater than 1. With lengths 3, 3, 5 it stays true
+                                // through the second value and clears at the 5, ending with
+                                // maxLength = 5.
+                                if (isSameLength[k] && sp[k].Length != maxLength[k] && maxLength[k] > 1) { isSameLength[k] = false; }
 
-                                if (sp[k].Length > s[k]) s[k] = sp[k].Length;
+                                if (sp[k].Length > maxLength[k]) maxLength[k] = sp[k].Length;
 
                                 // maxVal follows every integer-parsable value, even in columns
                                 // that end up typed otherwise; it matters only when choosing
@@ -373,13 +374,13 @@ namespace ReadData {
                                 // The first non-empty value picks the candidate type, tried in
                                 // this order: datetime, integer, float, nvarchar when a character
                                 // is outside ASCII, else varchar.
-                                if (!isStr[k] && !isOth[k] && !isInt[k] && !isFlt[k] && !isTime[k]) {
+                                if (!isStr[k] && !isNVarChar[k] && !isInt[k] && !isFlt[k] && !isTime[k]) {
                                     if (Extensions.IsDateTime(sp[k])) isTime[k] = true;
                                     else if (Extensions.IsInt(sp[k])) {
                                         isInt[k]  = true;
                                         maxVal[k] = Extensions.GetMaxValue(sp[k], maxVal[k]);
                                     } else if (Extensions.IsFloat(sp[k])) isFlt[k] = true;
-                                    else if (Extensions.IsNVarChar(sp[k])) { isOth[k] = true; }
+                                    else if (Extensions.IsNVarChar(sp[k])) { isNVarChar[k] = true; }
                                     else isStr[k] = true;
                                 }
 
@@ -394,11 +395,11 @@ namespace ReadData {
                                 isInt[k]  = false;
                                 isFlt[k]  = false;
                                 isTime[k] = false;
-                                if (isOth[k]) continue;
+                                if (isNVarChar[k]) continue;
 
                                 if (Extensions.IsNVarChar(sp[k])) {
-                                    isOth[k] = true;
-                                    isStr[k] = false;
+                                    isNVarChar[k] = true;
+                                    isStr[k]      = false;
                                 } else {
                                     isStr[k] = true;
                                 }
@@ -422,9 +423,9 @@ namespace ReadData {
                     // and varchar (max above 8000). Columns with any empty value are nullable. An
                     // integer column whose maximum is 3000000000 becomes bigint, since that
                     // exceeds int.MaxValue.
-                    for (var k = 0; k < s.Length; k++) {
-                        var nonull = isVarC[k] ? "null" : "not null";
-                        var size   = s[k] == 0 ? "1" : s[k].ToString();
+                    for (var k = 0; k < maxLength.Length; k++) {
+                        var nonull = isNullable[k] ? "null" : "not null";
+                        var size   = maxLength[k] == 0 ? "1" : maxLength[k].ToString();
 
                         // The leading column is named eid or file depending on isScopus; the
                         // others take their names from VariableNames, with hyphens turned into
@@ -442,20 +443,20 @@ namespace ReadData {
                             sw.Write("  [{0}] float {1}", itemName, nonull);
                         } else if (isTime[k]) {
                             sw.Write("  [{0}] datetime {1}", itemName, nonull);
-                        } else if (isLeng[k]) {
+                        } else if (isSameLength[k]) {
                             sw.Write("  [{0}] char({1}) {2}",
                                      itemName,
                                      size,
                                      nonull);
-                        } else if (isOth[k]) {
-                            if (s[k] > 4000) { size = "max"; }
+                        } else if (isNVarChar[k]) {
+                            if (maxLength[k] > 4000) { size = "max"; }
 
                             sw.Write("  [{0}] nvarchar({1}) {2}",
                                      itemName,
                                      size,
                                      nonull);
                         } else {
-                            if (s[k] > 8000) { size = "max"; }
+                            if (maxLength[k] > 8000) { size = "max"; }
 
                             sw.Write("  [{0}] varchar({1}) {2}",
                                      itemName,
@@ -464,7 +465,7 @@ namespace ReadData {
                         }
 
                         // Every column but the last is followed by a comma.
-                        sw.WriteLine("{0}", k == s.Length - 1 ? "" : ",");
+                        sw.WriteLine("{0}", k == maxLength.Length - 1 ? "" : ",");
                     }
 
                     sw.WriteLine(")");
