@@ -20,10 +20,10 @@ namespace ReadData {
         /// </summary>
         public static void GetCommandFile(string progName, out Cmd[] cmd, out Table[] tables, out Counter[] counter) {
             using var textReader = new StreamReader(progName);
-            var l                = GetCommands(textReader);
-            cmd = new Cmd[l.Count];
+            var commands         = GetCommands(textReader);
+            cmd = new Cmd[commands.Count];
 
-            for (var i = 0; i < l.Count; i++) { cmd[i] = l[i]; }
+            for (var i = 0; i < commands.Count; i++) { cmd[i] = commands[i]; }
 
             var tableNames = cmd.Where(t => t.TableName != null).Select(t => t.TableName).Distinct().ToArray();
             tables = new Table[tableNames.Length];
@@ -139,13 +139,13 @@ namespace ReadData {
             // Commands that place a value into a column are grouped by table and alias, and any
             // group with more than one command throws, so each column is filled by at most one
             // command.
-            var z = cmd.Where(c => c.Command == '@' || c.Command == '>' || c.Command == '?')
-                       .GroupBy(c => new {
-                                             c.TableName,
-                                             c.Alias
-                                         });
+            var columnGroups = cmd.Where(c => c.Command == '@' || c.Command == '>' || c.Command == '?')
+                                  .GroupBy(c => new {
+                                                        c.TableName,
+                                                        c.Alias
+                                                    });
 
-            foreach (var group in z) {
+            foreach (var group in columnGroups) {
                 foreach (var item in group) {
                     if (group.Count() > 1)
                         throw new Exception("Double items in table " + item.TableName + " variable " + item.Alias);
@@ -165,18 +165,18 @@ namespace ReadData {
                 if (line == null)
                     break;
 
-                var v = line.Split(new[] {
-                                             ' ',
-                                             '\t'
-                                         },
-                                   StringSplitOptions.RemoveEmptyEntries);
+                var tokens = line.Split(new[] {
+                                                  ' ',
+                                                  '\t'
+                                              },
+                                        StringSplitOptions.RemoveEmptyEntries);
 
                 // Blank lines and lines whose first token starts with '#' are skipped; a tag with
                 // no operand throws.
-                if (v.Length == 0 || v[0][0] == '#')
+                if (tokens.Length == 0 || tokens[0][0] == '#')
                     continue;
 
-                if (v.Length == 1)
+                if (tokens.Length == 1)
                     throw new Exception($"Missing operands in {line}");
 
                 // The tag's alias is the text after its last '/' or '@'. For 'AB/x' the alias is
@@ -185,56 +185,56 @@ namespace ReadData {
                 var alias   = "";
                 var isAlias = false;
 
-                for (var i = v[0].Length - 1; i >= 0; i--) {
-                    if (v[0][i] != '/' && v[0][i] != '@')
+                for (var i = tokens[0].Length - 1; i >= 0; i--) {
+                    if (tokens[0][i] != '/' && tokens[0][i] != '@')
                         continue;
 
-                    alias = v[0].Substring(i + 1);
+                    alias = tokens[0].Substring(i + 1);
 
-                    if (v[0][i] == '@') {
-                        isAlias = true;
-                        v[0]    = v[0].Substring(0, i);
+                    if (tokens[0][i] == '@') {
+                        isAlias   = true;
+                        tokens[0] = tokens[0].Substring(0, i);
                     }
 
                     break;
                 }
 
-                for (var i = 1; i < v.Length; i++) {
+                for (var i = 1; i < tokens.Length; i++) {
                     // Each operand is one command character followed by comma-separated arguments,
                     // so '>tab,col' gives the character '>' and bits {"tab","col"}.
-                    var bits = v[i].Substring(1)
-                                   .Split(new[] {
-                                                    ','
-                                                },
-                                          StringSplitOptions.RemoveEmptyEntries);
+                    var bits = tokens[i].Substring(1)
+                                        .Split(new[] {
+                                                         ','
+                                                     },
+                                               StringSplitOptions.RemoveEmptyEntries);
 
-                    switch (v[i][0]) {
+                    switch (tokens[i][0]) {
                     case '>':
                         // A second argument replaces the tag's alias as the column name, while the
                         // tag's alias is still passed as VariableName. With isAlias set the
                         // command becomes '@', and its Xml is the tag without its last character,
                         // so 'AB@x' yields Xml 'A'.
-                        var alias0 = alias;
+                        var columnAlias = alias;
 
-                        if (bits.Length > 1) { alias0 = bits[1]; }
+                        if (bits.Length > 1) { columnAlias = bits[1]; }
 
                         result.Add(!isAlias
-                                       ? new Cmd(v[0],
+                                       ? new Cmd(tokens[0],
                                                  '>',
                                                  bits[0],
                                                  alias,
                                                  null,
-                                                 alias0)
-                                       : new Cmd(v[0].Substring(0, v[0].Length - 1),
+                                                 columnAlias)
+                                       : new Cmd(tokens[0].Substring(0, tokens[0].Length - 1),
                                                  '@',
                                                  bits[0],
                                                  alias,
                                                  null,
-                                                 alias0));
+                                                 columnAlias));
                         break;
                     // '$' and '+' carry only a counter name.
                     case '$':
-                        result.Add(new Cmd(v[0],
+                        result.Add(new Cmd(tokens[0],
                                            '$',
                                            null,
                                            null,
@@ -242,7 +242,7 @@ namespace ReadData {
                                            null));
                         break;
                     case '+':
-                        result.Add(new Cmd(v[0],
+                        result.Add(new Cmd(tokens[0],
                                            '+',
                                            null,
                                            null,
@@ -251,7 +251,7 @@ namespace ReadData {
                         break;
                     // '=' carries only a table name.
                     case '=':
-                        result.Add(new Cmd(v[0],
+                        result.Add(new Cmd(tokens[0],
                                            '=',
                                            bits[0],
                                            null,
@@ -261,7 +261,7 @@ namespace ReadData {
                     // Arguments come counter first, then table: '?cnt,tab' makes a command for
                     // table 'tab' whose counter, variable and column alias are all 'cnt'.
                     case '?':
-                        result.Add(new Cmd(v[0],
+                        result.Add(new Cmd(tokens[0],
                                            '?',
                                            bits[1],
                                            bits[0],
