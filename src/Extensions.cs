@@ -78,7 +78,7 @@ namespace ReadData
                 try
                 {
                     // De reden om een SqlDateTime te evalueren kan gevonden worden in dit voorbeeld <Datum EDat="2/9/1989 12:00:00 AM">02/01/1989</Datum>
-                    var dsql = new SqlDateTime(dt);
+                    _ = new SqlDateTime(dt);
                     c = true;
                 }
                 catch (SqlTypeException)

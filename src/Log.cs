@@ -60,8 +60,8 @@ namespace ReadData
             }
             else
             {
-                FileNameLog = $"{"readdata logs"}/{StartDate:yyyyMMddHHmmss}.log";
-                FileNameError = $"{"readdata logs"}/{StartDate:yyyyMMddHHmmss}.error";
+                FileNameLog = $"readdata logs/{StartDate:yyyyMMddHHmmss}.log";
+                FileNameError = $"readdata logs/{StartDate:yyyyMMddHHmmss}.error";
             }
 
             var infoProm = new FileInfo(Assembly.GetExecutingAssembly().Location);

@@ -105,7 +105,7 @@ namespace ReadData
             var l1 = attr.Length;
             var l2 = line.Length;
             var p = 0;
-            while ((p = line.IndexOf(attr, p, System.StringComparison.Ordinal)) != -1)
+            while ((p = line.IndexOf(attr, p, StringComparison.Ordinal)) != -1)
             {
                 if (p == 0 || line[p - 1] == ' ')
                 {
@@ -458,12 +458,12 @@ namespace ReadData
             // Bij Scopus wordt het citation data uit de citedby.xml file op het einde van
             // de .xml file gevoegd. Voor Scopus moet deze dus apart ingelezen worden en
             // toegevoegd worden aan de rest.
-            var fileName2 = $@"{infoXml.DirectoryName}/citedby.xml";
+            var citedByFileName = $@"{infoXml.DirectoryName}/citedby.xml";
 
-            if (!File.Exists(fileName2))
-                throw new Exception($"{fileName2} not found.");
+            if (!File.Exists(citedByFileName))
+                throw new Exception($"{citedByFileName} not found.");
 
-            var text = File.ReadAllText(fileName2);
+            var text = File.ReadAllText(citedByFileName);
 
             return sb.Append(text).ToString();
 
@@ -607,13 +607,13 @@ namespace ReadData
             if (_tables[table].Dirty)
             {
                 _tables[table].Output.Write(_key);
-                _tables[table].Output.Write('\x0009');
+                _tables[table].Output.Write('\t');
                 
                 for (int i = 0; i < _tables[table].ItemCount; i++)
                 {
                     _tables[table].Output.Write(Escape(_tables[table].DataBuffers[i]));
                     if (i != (_tables[table].ItemCount - 1))
-                        _tables[table].Output.Write('\x0009');
+                        _tables[table].Output.Write('\t');
                 }
                 _tables[table].Output.WriteLine();
                 // A fresh buffer keeps values from carrying over into the next row.
